@@ -1,0 +1,6 @@
+#region Using Directives
+
+using PELTELOR.ElreVia.Core;
+using System.Runtime.CompilerServices;
+
+#endregion
