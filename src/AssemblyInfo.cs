@@ -4,3 +4,5 @@ using PELTELOR.ElreVia.Core;
 using System.Runtime.CompilerServices;
 
 #endregion
+
+[assembly: InternalsVisibleTo("CoreDump.Tests")]

@@ -246,9 +246,9 @@ namespace PELTELOR.ElreVia.CoreDump
             MemoryAreaSection areaSection = _toc.GetSectionFromIECPointer(ptrValueToOverwrite) as MemoryAreaSection;
             if(areaSection != null && absAddrInfo != null)
             {
-                // The override goes to the section the new pointer points into, at the offset of
-                // the written variable, and shadows the dumped bytes at that offset.
-                areaSection.WriteAddressValue(absAddrInfo.Offset, ptrValueToOverwrite);
+                // The override goes to the section of the written variable, at its offset, and
+                // shadows the dumped bytes at that offset.
+                (_toc.GetSectionForArea(absAddrInfo.Area) as MemoryAreaSection)?.WriteAddressValue(absAddrInfo.Offset, ptrValueToOverwrite);
             }
         }
     }

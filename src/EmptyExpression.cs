@@ -14,6 +14,8 @@ namespace PELTELOR.ElreVia.CoreDump
             Type = builder5.CreateSimpleType(TypeClass.Implementation);
         }
 
+        public IType Type { get; }
+
         public ISignature GetSignatureEx(IScope scope)
         {
             return null;

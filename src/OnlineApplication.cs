@@ -177,14 +177,15 @@ namespace PELTELOR.ElreVia.CoreDump
 		}
 
 		/// <summary>
-		/// Shows a single warning that lists each distinct description of an invalid section once.
+		/// Shows a single warning that lists each distinct description of an invalid section once;
+		/// an entry whose section failed to load has none to list.
 		/// </summary>
 		private static void ReportIncompleteCoreDump(IEnumerable<ICoreDumpSection> incomplete)
 		{
 			LStringBuilder builder = new LStringBuilder();
 			builder.AppendLine(Strings.IncompleteCoreDump);
 			builder.AppendLine();
-			foreach (string s in incomplete.Select(i=>i.Description).Distinct())
+			foreach (string s in incomplete.Where(i=>i != null).Select(i=>i.Description).Distinct())
 			{
 				builder.AppendLine(s);
 			}

@@ -23,6 +23,7 @@ namespace PELTELOR.ElreVia.CoreDump
         {
             uint offset = 0;
             uint size = 0;
+            long currentPos = -1;
 
             // Any failure marks this entry invalid instead of aborting the whole table, so the
             // remaining entries are still read.
@@ -35,7 +36,7 @@ namespace PELTELOR.ElreVia.CoreDump
 
                 // Each section seeks to its own offset to load; the position is saved so the next
                 // TOC entry is read right after this one.
-                long currentPos = binReader.Position;   // section has to Load ifself, cause of en/decompression
+                currentPos = binReader.Position;   // section has to Load ifself, cause of en/decompression
                 // An unknown tag leaves the section null, and the entry is kept without content.
                 switch (this._tag)
                 {
@@ -65,10 +66,12 @@ namespace PELTELOR.ElreVia.CoreDump
             }
             catch (Exception) // TOC-Entry is broken
             { // coreDump was broken, because of reconnect in middle of writing
-                // The reader position is not restored on this path, so later entries are read from
-                // wherever the failure left it.
+                // When the entry itself was read, the reader goes back behind it, so the next entry
+                // is read where it stands.
                 _flags = TocEntryFlags.Invalid;
                 _section = null;
+                if (currentPos >= 0)
+                    binReader.Position = currentPos;
             }
         }
         

@@ -10,6 +10,14 @@ namespace PELTELOR.ElreVia.CoreDump
         /// constant, and every flag false.
         /// </summary>
         private readonly IAddressInfo _adrInfo;
+        private readonly EmptyExpression _emptyExpression = new EmptyExpression();
+
+        internal VarRef(Guid applicationGuid, IAddressInfo adrInfo)
+        {
+            ApplicationGuid = applicationGuid;
+            _adrInfo = adrInfo;
+        }
+
         internal byte[] RawData
         {
             get;

@@ -848,7 +848,7 @@ namespace PELTELOR.ElreVia.CoreDump.Commands
             {
                 // Assumes a dump is loaded, as the Enabled check requires; otherwise the cast
                 // result is null.
-                CoreDumpSection coreDumpSection = (APEnvironment.OnlineMgr.GetApplication(appGuid) as OnlineApplication).CoreDumpReader.GetSection(TOC_TAGS.DEVICE_LOG);
+                ICoreDumpSection coreDumpSection = (APEnvironment.OnlineMgr.GetApplication(appGuid) as OnlineApplication).CoreDumpReader.GetSection(TOC_TAGS.DEVICE_LOG);
                 DeviceLogSection coreDumpLogSection = coreDumpSection as DeviceLogSection;
                 if (coreDumpLogSection != null)
                 {

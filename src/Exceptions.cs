@@ -1,0 +1,30 @@
+using System;
+using PELTELOR.ElreVia.Core.Online;
+
+namespace PELTELOR.ElreVia.CoreDump
+{
+    /// <summary>
+    /// Occurs when an address cannot be turned into data of the core dump.
+    /// </summary>
+    internal sealed class AddressNotTranslatableException : ApplicationException
+    {
+        internal AddressNotTranslatableException(string message)
+            : base(message)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Occurs when a value could not be read from the online application; State tells why.
+    /// </summary>
+    internal sealed class LoadingRawDataException : ApplicationException
+    {
+        internal LoadingRawDataException(string message, VarRefState state)
+            : base(message)
+        {
+            State = state;
+        }
+
+        internal VarRefState State { get; }
+    }
+}
