@@ -52,7 +52,7 @@ namespace PELTELOR.ElreVia.StandIn
         public ICompileUtilities CompileUtils => this;
 
         public IDataLocationInformation GetInformationForDataLocation(Guid applicationGuid, IDataLocation locationPOU, IDataLocation locationInstance, bool bWithInstancePath)
-            => _plant.GetInformation(locationPOU);
+            => _plant.GetInformation(locationPOU, locationInstance);
 
         public object ConvertRaw(byte[] data, IType type, Guid applicationGuid, ByteOrder byteOrder)
         {

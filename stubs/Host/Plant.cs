@@ -102,7 +102,7 @@ namespace PELTELOR.ElreVia.StandIn
                 case "memory": Hex(w[3]).CopyTo(Area((int)Number(w[1])).Bytes, (int)Number(w[2])); break;
                 case "pou": Pous.Add(new Pou(w[1], (int)Number(w[2]), (Operator)Enum.Parse(typeof(Operator), w[3]), (int)Number(w[4]), (int)Number(w[5]), Location(w[6]))); break;
                 case "var": ReadVariable(w); break;
-                case "call": CallStack.Add(new CallEntry(Location(w[2]), Location(w[3]), Number(w[4]), GetInformation(Location(w[2])))); break;
+                case "call": CallStack.Add(new CallEntry(Location(w[2]), Location(w[3]), Number(w[4]), GetInformation(Location(w[2]), Location(w[3])))); break;
                 case "stack": StackStart = Number(w[1]); Stack = Hex(w[2]); break;
                 case "propvalue": PropertyValues[Key((PropertyAddress)Variables[w[1]].AddressInfo)] = Hex(w[2]); break;
                 case "log": Log.Add(new LogEntry(w)); break;
@@ -175,12 +175,17 @@ namespace PELTELOR.ElreVia.StandIn
 
         /// <summary>
         /// The POU whose code holds the location (the last that starts at or before it), with the
-        /// instance path of the application; null for a location in no POU.
+        /// instance path in the application and, but for a function, the instance; null for a
+        /// location in no POU.
         /// </summary>
-        public IDataLocationInformation GetInformation(IDataLocation locationPOU)
+        public IDataLocationInformation GetInformation(IDataLocation locationPOU, IDataLocation locationInstance)
         {
             Pou pou = Pous.Where(p => p.Code.Area == locationPOU.Area && p.Code.Offset <= locationPOU.Offset).OrderBy(p => p.Code.Offset).LastOrDefault();
-            return pou == null ? null : new LocationInformation(AppName + "." + pou.Name, pou);
+            if (pou == null)
+                return null;
+            VarRef instance = pou.POUType == Operator.Function ? null : new VarRef(AppGuid,
+                new AbsoluteAddress(locationInstance.Area, locationInstance.Offset, 0xFF) { Size = pou.Size, SignatureID = pou.Id }) { WatchExpression = new Expression(pou.Name) };
+            return new LocationInformation(AppName + "." + pou.Name, instance, pou);
         }
 
         public VarRef Variable(string stName)
@@ -266,9 +271,9 @@ namespace PELTELOR.ElreVia.StandIn
 
     public class LocationInformation : IDataLocationInformation
     {
-        public LocationInformation(string stInstancePath, ICompiledPOU pou) { InstancePath = stInstancePath; CompiledPOU = pou; }
+        public LocationInformation(string stInstancePath, IVarRef instance, ICompiledPOU pou) { InstancePath = stInstancePath; VarRef = instance; CompiledPOU = pou; }
         public string InstancePath { get; }
-        public IVarRef VarRef => null;
+        public IVarRef VarRef { get; }
         public ICompiledPOU CompiledPOU { get; }
     }
 
@@ -315,10 +320,17 @@ namespace PELTELOR.ElreVia.StandIn
         public VarRef(Guid applicationGuid, IAddressInfo addressInfo) { ApplicationGuid = applicationGuid; AddressInfo = addressInfo; }
         public Guid ApplicationGuid { get; }
         public IAddressInfo AddressInfo { get; }
-        public IExpression WatchExpression => null;
+        public IExpression WatchExpression { get; set; }
         public bool GetFlag(VarRefFlag vrflag) => false;
         public ISourcePosition Position => null;
         public object ConstantValue => null;
+    }
+
+    public class Expression : IExpression
+    {
+        private readonly string _text;
+        public Expression(string stText) { _text = stText; }
+        public override string ToString() => _text;
     }
 
     #region addresses of the described variables
