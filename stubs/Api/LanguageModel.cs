@@ -111,10 +111,7 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
 
     public interface IVarRef
     {
-        Guid ApplicationGuid { get; }
         IExpression WatchExpression { get; }
-        bool GetFlag(VarRefFlag vrflag);
-        ISourcePosition Position { get; }
         IAddressInfo AddressInfo { get; }
         object ConstantValue { get; }
     }

@@ -129,7 +129,7 @@ namespace PELTELOR.ElreVia.StandIn
             address.Type = new SimpleType(type);
             address.Size = address is AbsoluteAddress && w.Length > 6 ? 1 : SizeOf(type);
             address.SignatureID = pou.Id;
-            Variables[w[1]] = new VarRef(AppGuid, address);
+            Variables[w[1]] = new VarRef(address);
         }
 
         public static ulong Number(string stNumber)
@@ -183,7 +183,7 @@ namespace PELTELOR.ElreVia.StandIn
             Pou pou = Pous.Where(p => p.Code.Area == locationPOU.Area && p.Code.Offset <= locationPOU.Offset).OrderBy(p => p.Code.Offset).LastOrDefault();
             if (pou == null)
                 return null;
-            VarRef instance = pou.POUType == Operator.Function ? null : new VarRef(AppGuid,
+            VarRef instance = pou.POUType == Operator.Function ? null : new VarRef(
                 new AbsoluteAddress(locationInstance.Area, locationInstance.Offset, 0xFF) { Size = pou.Size, SignatureID = pou.Id }) { WatchExpression = new Expression(pou.Name) };
             return new LocationInformation(AppName + "." + pou.Name, instance, pou);
         }
@@ -317,12 +317,9 @@ namespace PELTELOR.ElreVia.StandIn
 
     public class VarRef : IVarRef3
     {
-        public VarRef(Guid applicationGuid, IAddressInfo addressInfo) { ApplicationGuid = applicationGuid; AddressInfo = addressInfo; }
-        public Guid ApplicationGuid { get; }
+        public VarRef(IAddressInfo addressInfo) { AddressInfo = addressInfo; }
         public IAddressInfo AddressInfo { get; }
         public IExpression WatchExpression { get; set; }
-        public bool GetFlag(VarRefFlag vrflag) => false;
-        public ISourcePosition Position => null;
         public object ConstantValue => null;
     }
 

@@ -33,7 +33,7 @@ namespace PELTELOR.ElreVia.StandIn
 
         public bool IsConnected { get; private set; }
 
-        public int CommunicationBufferSize { get; set; } = 0x100;
+        public int CommunicationBufferSize => 0x100;
 
         public void Connect()
         {
@@ -272,7 +272,7 @@ namespace PELTELOR.ElreVia.StandIn
         public Guid ApplicationGuid => _plant.AppGuid;
         public bool IsLoggedIn { get; set; }
         public ApplicationState ApplicationState => _plant.State;
-        public OperatingState OperatingState { get; set; }
+        public OperatingState OperatingState => OperatingState.none;
         public Guid CodeId => _plant.DownloadedCodeId;
         public Guid DataId => _plant.DownloadedDataId;
         public int ApplicationSessionId => 7;
