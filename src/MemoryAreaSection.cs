@@ -92,9 +92,12 @@ namespace PELTELOR.ElreVia.CoreDump
 
             if (_htWrittenValues.ContainsKey(offset))
             {
-                // An overwritten value always comes back as 8 bytes in machine byte order,
-                // whatever size was asked for.
-                return BitConverter.GetBytes(_htWrittenValues[offset]);
+                // An overwritten value comes back as the asked number of bytes in the target's
+                // byte order, like the dumped bytes.
+                byte[] written = new byte[size];
+                for (int i = 0; i < size; i++)
+                    written[this.BinReader.TargetMotorola ? size - 1 - i : i] = (byte)(_htWrittenValues[offset] >> (8 * i));
+                return written;
             }
 
             byte[] data = new byte[size];

@@ -19,10 +19,13 @@ namespace PELTELOR.ElreVia.CoreDump
         internal SwappingBinaryReader(BinaryReader binReader, bool dumpMotorola, bool targetMotorola)
         {
             BinReader = binReader;
+            TargetMotorola = targetMotorola;
             _swapMeta = dumpMotorola == BitConverter.IsLittleEndian;
         }
 
         internal BinaryReader BinReader { get; }
+
+        internal bool TargetMotorola { get; }
 
         internal long Position
         {

@@ -27,6 +27,8 @@ namespace CoreDump.Tests
             Assert.Equal(live, new[] { Host.Watch("PLC_PRG.counter"), Host.Watch("PLC_PRG.pValue"), Host.Watch("Calc.tmp") });
             CoreDumpReader reader = ((OnlineApplication)Host.Online.GetApplication(AppGuid)).CoreDumpReader;
             Assert.Equal(new byte[] { 1 }, reader.GetValueForAddressInfo(new Bit(new AbsoluteAddress(0, 0, 0xFF) { Size = 2 }, 11)));
+            Host.Write("__WATCHVARS.pWatch", "0x20010");
+            Assert.Equal(0x20010u, Host.Watch("__WATCHVARS.pWatch"));
         }
 
         [Fact]
