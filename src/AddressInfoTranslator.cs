@@ -149,9 +149,9 @@ namespace PELTELOR.ElreVia.CoreDump
                 throw new AddressNotTranslatableException("No stack found in the Core-Dump");
             }
 
-            // Frame 0 is used when BasePointer is 0 or no call-stack entry has a matching stack
-            // pointer.
-            int stackFrameIndex = 0;
+            // Frame 0 is used when BasePointer is 0; a base pointer that matches no call-stack
+            // entry has no frame.
+            int stackFrameIndex = (stackAdrInfo.BasePointer != 0) ? -1 : 0;
             ICallStackEntry[] stack = callstackSection.CallStackList;
             // A frame is matched by comparing each entry's stack pointer with the variable's base
             // pointer. The first match wins.
@@ -517,6 +517,10 @@ namespace PELTELOR.ElreVia.CoreDump
             // Used to follow pointers one level at a time. Each call reads exactly one pointer
             // size of bytes at ptr plus offset and converts them back into a pointer value.
             IIECPointerDestination dest = _toc.GetSectionFromIECPointer(ptr);
+            if (dest == null)
+            {
+                throw new AddressNotTranslatableException("Pointer target is not inside any area");
+            }
             byte[] rawPointer = dest.DeRefPointer(ptr, offset, _comcon.PointerSize);
             return APEnvironment.LanguageModelMgr.ConvertRaw(rawPointer, _pointerType, _appGuid, _bo);
         }

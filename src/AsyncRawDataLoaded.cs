@@ -7,8 +7,8 @@ using System.Threading;
 namespace PELTELOR.ElreVia.CoreDump
 {
     /// <summary>
-    /// Reads one variable by blocking until its first Changed event; there is no timeout, so the
-    /// call waits as long as no change arrives.
+    /// Reads one variable by blocking until its first Changed event or until the timeout (in
+    /// milliseconds) has passed; a variable that is still not Good then throws.
     /// </summary>
     class AsyncRawDataLoaded
     {
@@ -28,13 +28,13 @@ namespace PELTELOR.ElreVia.CoreDump
 
             // The event is never reset, so a later call on the same instance returns at once after
             // the first signal.
-            _oSignalEvent.WaitOne();
+            _oSignalEvent.WaitOne(timeout);
             onlvarref.Changed -= new OnlineVarRefEventHandler(OnVarRefStateChanged);
             onlApp.RemoveMonitoringExpression(mexpr);
 
             VarRefState state = onlvarref.State;
 
-            if (onlvarref.State == VarRefState.Good)
+            if (state == VarRefState.Good)
             {
                 data = onlvarref.RawValue;
             }

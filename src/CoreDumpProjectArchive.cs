@@ -18,12 +18,12 @@ namespace PELTELOR.ElreVia.CoreDump
         /// </summary>
         private static readonly byte[] s_buffer = new byte[0x10000];
         /// <summary>
-        /// Parts of a file name split on '.' in the form project.name.ext.guid.core; index 3 holds
-        /// the application guid.
+        /// Parts of a file name split on '.' in the form project.name.ext.guid.core, counted from
+        /// the end, so that dots in the project name do not move them; 2 holds the application guid.
         /// </summary>
-        private const int FILENAME_PART = 1;
-        private const int EXTENTION_PART = 2;
-        private const int FROM_GUID_DUMP = 3;
+        private const int FILENAME_PART = 4;
+        private const int EXTENTION_PART = 3;
+        private const int FROM_GUID_DUMP = 2;
         #endregion
 
         public CoreDumpProjectArchive()
@@ -56,8 +56,7 @@ namespace PELTELOR.ElreVia.CoreDump
                 //Get all .core files from the path
                 string stProjectPath = APEnvironment.Engine.Projects.PrimaryProject.Path;
                 string stPathDirectory = Path.GetDirectoryName(stProjectPath);
-                // For a project "Plant.project" the pattern is "Plant.*.*.*.core". A project name
-                // containing dots moves the guid away from index 3.
+                // For a project "Plant.project" the pattern is "Plant.*.*.*.core".
                 stSearchPattern = 
                     Path.GetFileNameWithoutExtension(stProjectPath)
                     + ".*.*.*"
@@ -66,10 +65,9 @@ namespace PELTELOR.ElreVia.CoreDump
                 foreach (FileInfo fileInfo in directory.GetFiles(stSearchPattern, SearchOption.TopDirectoryOnly))
                 {
                     string[] split = fileInfo.Name.Split('.');
-                    // Throws FormatException if that part is not a guid, which ends the whole
-                    // enumeration.
-                    Guid appGuid = new Guid(split[FROM_GUID_DUMP]);
-                    if (IsValidDumpFile(Path.Combine(stPathDirectory, fileInfo.Name), appGuid))
+                    // A file whose part is not a guid is no dump of the project and is skipped.
+                    Guid appGuid;
+                    if (Guid.TryParse(split[split.Length - FROM_GUID_DUMP], out appGuid) && IsValidDumpFile(Path.Combine(stPathDirectory, fileInfo.Name), appGuid))
                     {
                         names.Add(fileInfo.Name);
                     }
@@ -89,15 +87,22 @@ namespace PELTELOR.ElreVia.CoreDump
         private bool IsValidDumpFile(string path, Guid appGuid)
         {
             bool res = false;
+            CoreDumpReader reader = null;
             try
             {
-                CoreDumpReader reader = new CoreDumpReader(path, appGuid);
+                reader = new CoreDumpReader(path, appGuid);
                 reader.LoadHeaderOnly();
                 res = reader.DumpIsForCompileContext();
-                reader.Close();
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                if (reader != null)
+                {
+                    reader.Close();
+                }
             }
             return res;
         }
@@ -106,7 +111,7 @@ namespace PELTELOR.ElreVia.CoreDump
         {
             string[] names = stArchiveItemId.Split('.');
             // With "Plant.app.x.guid.core" the display name is "app.x".
-            return names[FILENAME_PART] + "." + names[EXTENTION_PART];
+            return names[names.Length - FILENAME_PART] + "." + names[names.Length - EXTENTION_PART];
         }
 
         public void SaveArchiveItem(int nProjectHandle, string stArchiveItemId, Stream stream)

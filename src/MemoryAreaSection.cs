@@ -117,16 +117,16 @@ namespace PELTELOR.ElreVia.CoreDump
                 UInt32 ptrAddress = Convert.ToUInt32(pointerValue);
                 UInt32 segmentStart = Convert.ToUInt32(_areaStartAddress);
 
-                // The upper bound is inclusive, so a pointer one byte past the end still counts as
-                // inside.
-                return (ptrAddress >= segmentStart) && (ptrAddress <= (segmentStart + _areaSize));
+                // The upper bound is exclusive, so a pointer one byte past the end belongs to the
+                // next area.
+                return (ptrAddress >= segmentStart) && (ptrAddress < (segmentStart + _areaSize));
             }
             else
             {
                 UInt64 ptrAddress = Convert.ToUInt64(pointerValue);
                 UInt64 segmentStart = Convert.ToUInt64(_areaStartAddress);
 
-                return (ptrAddress >= segmentStart) && (ptrAddress <= (segmentStart + _areaSize));
+                return (ptrAddress >= segmentStart) && (ptrAddress < (segmentStart + _areaSize));
             }
         }
 

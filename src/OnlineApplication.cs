@@ -78,18 +78,17 @@ namespace PELTELOR.ElreVia.CoreDump
 
 		/// <summary>
 		/// Timer callback that runs every 200 ms on the UI thread and refreshes the raw values of
-		/// active monitoring expressions from the snapshot. It skips expressions that are already
-		/// Enabled, NotAvailable or FlowControlSuppressed.
+		/// active monitoring expressions from the snapshot. It skips expressions that are
+		/// NotAvailable or FlowControlSuppressed.
 		/// </summary>
 		private void MonitoringSimulationThread(object sender, EventArgs e)
 		{
-			try
-			{
-				// Iterates over a copy because Add/RemoveMonitoringExpression can change the list
-				// while a tick is running.
-				foreach (IMonitoringExpression monexp in _monExpressions.ToArray())
+			// Iterates over a copy because Add/RemoveMonitoringExpression can change the list
+			// while a tick is running.
+			foreach (IMonitoringExpression monexp in _monExpressions.ToArray())
+				try
+				{
 					if (monexp.State != VarRefState.FlowControlSuppressed
-						&& monexp.State != VarRefState.Enabled
 						&& monexp.State != VarRefState.NotAvailable)
 					{
 						bool bSimulated = true;
@@ -106,13 +105,13 @@ namespace PELTELOR.ElreVia.CoreDump
 							monexp.RawValue = _coreDumpReader.GetValueForMonitoringExpression(monexp);
 						} else monexp.State = VarRefState.NotAvailable;
 					}
-			}
-			catch (Exception ex)
-			{
-				// Exceptions are swallowed so that one failing expression does not stop later
-				// ticks from firing.
-				string message = ex.Message;
-			}
+				}
+				catch (Exception ex)
+				{
+					// Exceptions are swallowed so that one failing expression does not stop the
+					// later expressions or ticks.
+					string message = ex.Message;
+				}
 		}
 
 		/// <summary>
@@ -178,7 +177,7 @@ namespace PELTELOR.ElreVia.CoreDump
 
 		/// <summary>
 		/// Shows a single warning that lists each distinct description of an invalid section once;
-		/// an entry whose section failed to load has none to list.
+		/// an entry that failed before its section was made has none to list.
 		/// </summary>
 		private static void ReportIncompleteCoreDump(IEnumerable<ICoreDumpSection> incomplete)
 		{

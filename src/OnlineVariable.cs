@@ -172,6 +172,8 @@ namespace PELTELOR.ElreVia.CoreDump
                     _onlineVarRefs.RemoveAt(i);
                 }
             }
+            if (_onlineVarRefs.Count == 0)
+                RaiseNoMoreOnlineVarRefs();
         }
 
         public OnlineVarRef[] GetOnlineVarRefs()

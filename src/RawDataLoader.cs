@@ -53,23 +53,29 @@ namespace PELTELOR.ElreVia.CoreDump
                 onlApp.AddMonitoringExpression(mexpr);
                 onlvarref.ResumeMonitoring();
             }
-            // The primary thread waits at most MONITORING_TIMEOUT; the other path waits with no
-            // limit while the state is Updating.
-            if (bInPrimaryThread)
-                WaitUntilGood(MONITORING_TIMEOUT, onlApp, onlvarref);
-            else
-                WaitUntilGood(onlApp, onlvarref);
-            VarRefState state = onlvarref.State;
-            
-            if (onlvarref.State == VarRefState.Good)
-                data = onlvarref.RawValue;
-
-            lock (_onlineAppMonitoringLock)
+            VarRefState state;
+            try
             {
-                onlvarref.SuspendMonitoring();
-                onlApp.RemoveMonitoringExpression(mexpr);
+                // The primary thread waits at most MONITORING_TIMEOUT; the other path waits with no
+                // limit while the state is Updating.
+                if (bInPrimaryThread)
+                    WaitUntilGood(MONITORING_TIMEOUT, onlApp, onlvarref);
+                else
+                    WaitUntilGood(onlApp, onlvarref);
+                state = onlvarref.State;
+            
+                if (state == VarRefState.Good)
+                    data = onlvarref.RawValue;
             }
-            mexpr.ReleaseVarRef(onlvarref);
+            finally
+            {
+                lock (_onlineAppMonitoringLock)
+                {
+                    onlvarref.SuspendMonitoring();
+                    onlApp.RemoveMonitoringExpression(mexpr);
+                }
+                mexpr.ReleaseVarRef(onlvarref);
+            }
 
             if (state != VarRefState.Good)
                 throw new LoadingRawDataException("raw data could not be loaded", state);

@@ -10,6 +10,7 @@ namespace PELTELOR.ElreVia.CoreDump
         private TOC_TAGS _tag;
         private TocEntryFlags _flags;
         private ICoreDumpSection _section;
+        private bool _bLoadFailed;
         private int _pointerSize;
         private Guid _appGuid = Guid.Empty;
 
@@ -69,7 +70,7 @@ namespace PELTELOR.ElreVia.CoreDump
                 // When the entry itself was read, the reader goes back behind it, so the next entry
                 // is read where it stands.
                 _flags = TocEntryFlags.Invalid;
-                _section = null;
+                _bLoadFailed = true;
                 if (currentPos >= 0)
                     binReader.Position = currentPos;
             }
@@ -88,6 +89,15 @@ namespace PELTELOR.ElreVia.CoreDump
         internal bool Invalid
         {
             get { return (_flags & TocEntryFlags.Invalid) != 0; }
+        }
+
+        /// <summary>
+        /// True when the entry or its section could not be read; Section is then only partly
+        /// loaded, or null.
+        /// </summary>
+        internal bool LoadFailed
+        {
+            get { return _bLoadFailed; }
         }
     }
 }

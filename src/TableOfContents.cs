@@ -38,9 +38,13 @@ namespace PELTELOR.ElreVia.CoreDump
 
                 if (tocEntry.Invalid)
                 {
-                    // A broken entry still gets stored below under whatever tag was read before
-                    // the failure, with a null section.
                     invalidSections.Add(tocEntry.Section);
+                }
+                // An entry that failed to load is only reported, so it hides no later section of
+                // its tag.
+                if (tocEntry.LoadFailed)
+                {
+                    continue;
                 }
                 
                 if (!_entries.ContainsKey(tocEntry.Tag))
@@ -59,8 +63,7 @@ namespace PELTELOR.ElreVia.CoreDump
             _entries.TryGetValue(tag, out sections);
             if (sections != null && sections.Count > 0)
             {
-                // Only the first section per tag is returned; it can be null when that entry
-                // failed to load.
+                // Only the first section per tag is returned.
                 return sections[0];
             }
             return null;
@@ -93,8 +96,7 @@ namespace PELTELOR.ElreVia.CoreDump
         /// <returns></returns>
         internal IIECPointerDestination GetSectionFromIECPointer(object pointer)
         {
-            // The first section containing the pointer wins; because the upper bound is inclusive,
-            // a pointer at the end of one area can match it before the next area.
+            // The first section containing the pointer wins.
             foreach (KeyValuePair<TOC_TAGS, LList<ICoreDumpSection>> tocEntryType in _entries)
             {
                 foreach (ICoreDumpSection section in tocEntryType.Value)

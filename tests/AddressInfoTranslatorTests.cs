@@ -73,8 +73,9 @@ namespace CoreDump.Tests
         }
 
         [Fact]
-        public void AddressesOutsideEveryAreaAndUnknownKindsGiveNoValue()
+        public void AddressesOutsideTheDumpAndUnknownKindsGiveNoValue()
         {
+            Assert.Empty(Value(new StackRelativeAddress(0) { Size = 4, BasePointer = 0x7FF0 }));
             Assert.Equal(new byte[] { 42, 0 }, Value(new AddressOf(0x10000)));
             Assert.Empty(Value(new AddressOf(0x90000)));
             Assert.Empty(Value(Absolute(5, 0, 2)));

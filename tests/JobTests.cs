@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Commands;
 using PELTELOR.ElreVia.Core.LanguageModel;
@@ -9,6 +10,7 @@ using PELTELOR.ElreVia.Core.Online;
 using PELTELOR.ElreVia.CoreDump;
 using PELTELOR.ElreVia.CoreDump.Commands;
 using PELTELOR.ElreVia.StandIn;
+using PELTELOR.ElreVia.Utilities.Diagnostics;
 using Xunit;
 
 namespace CoreDump.Tests
@@ -37,6 +39,11 @@ namespace CoreDump.Tests
             Assert.Null(reader.GetSection(TOC_TAGS.MONITORING_CALL));
             Assert.Empty(reader.AllInvalidSections);
             reader.Close();
+
+            // the login drops while the memory is read: the reading expression is removed
+            Host.Logout();
+            Assert.Throws<ConnectionLostException>(() => new CreateCoreDumpCommand().ExecuteBatch(new[] { "--force-create" }));
+            Assert.Empty((System.Collections.IList)typeof(LiveApplication).GetField("_expressions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Host.Live));
         }
 
         [Fact]
@@ -94,6 +101,11 @@ namespace CoreDump.Tests
             Assert.Equal(0x20000UL, dump.GetAreaStartAddress(4, 1));
             int nRead;
             Assert.Equal(new byte[] { 0x40, 0xE2, 0x01, 0x00 }, dump.ReadFromArea(4, 1, 16, 4, out nRead));
+
+            MonitoringExpression enabled = new MonitoringExpression(Host.Plant.Variable("PLC_PRG.counter")) { State = VarRefState.Enabled };
+            dump.AddMonitoringExpression(enabled);
+            Host.Pump(() => enabled.State == VarRefState.Good);
+            Assert.Equal(new byte[] { 42, 0 }, enabled.RawValue);
         }
 
         [Fact]

@@ -21,16 +21,18 @@ namespace CoreDump.Tests
 
         protected Host Host { get; private set; }
 
+        protected string ProjectName = "Plant";
+
         protected Guid AppGuid => Host.Plant.AppGuid;
 
-        protected string DumpFile => Path.Combine(Dir, "Plant.Dev.App." + AppGuid + ".core");
+        protected string DumpFile => Path.Combine(Dir, ProjectName + ".Dev.App." + AppGuid + ".core");
 
         protected Host Start(params string[] extraLines)
         {
             Directory.CreateDirectory(Path.Combine(Dir, "plc"));
             string sample = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plant.project");
-            File.WriteAllLines(Path.Combine(Dir, "Plant.project"), File.ReadAllLines(sample).Concat(extraLines));
-            Host = Host.Start(Path.Combine(Dir, "Plant.project"));
+            File.WriteAllLines(Path.Combine(Dir, ProjectName + ".project"), File.ReadAllLines(sample).Concat(extraLines));
+            Host = Host.Start(Path.Combine(Dir, ProjectName + ".project"));
             return Host;
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using PELTELOR.ElreVia.Core.Commands;
 using PELTELOR.ElreVia.Core.Online;
 using PELTELOR.ElreVia.CoreDump;
@@ -60,6 +61,21 @@ namespace CoreDump.Tests
             variable.RawValue = new byte[] { 3, 0 };
             Assert.Equal(VarRefState.Suspended, varRef.State);
             Assert.Equal(1, nChanged);
+
+            bool bNoMore = false;
+            variable.NoMoreOnlineVarRefs += (s, e) => bNoMore = true;
+            variable.ReleaseVarRef(varRef);
+            Assert.True(bNoMore);
+        }
+
+        [Fact]
+        public void WaitingForAValueEndsAtTheTimeout()
+        {
+            Start();
+            Task<byte[]> load = Task.Run(() => new AsyncRawDataLoaded().LoadFromOnlineApplication(Host.Live, Host.Plant.Variable("PLC_PRG.counter"), 100));
+
+            Assert.True(((IAsyncResult)load).AsyncWaitHandle.WaitOne(5000));
+            Assert.IsType<LoadingRawDataException>(load.Exception.InnerException);
         }
 
         [Fact]
@@ -80,14 +96,17 @@ namespace CoreDump.Tests
         [Fact]
         public void ArchiveHoldsOnlyValidDumpsOfTheProjectAndExtractsOnlyIntoIt()
         {
+            ProjectName = "Plant.v2";
             Start();
             CreateDump();
-            File.WriteAllText(Path.Combine(Dir, "Plant.Dev.App." + Guid.NewGuid() + ".core"), "no dump");
+            File.WriteAllText(Path.Combine(Dir, "Plant.v2.Dev.App." + Guid.NewGuid() + ".core"), "no dump");
             File.Copy(DumpFile, Path.Combine(Dir, "Other.Dev.App." + AppGuid + ".core"));
+            File.WriteAllText(Path.Combine(Dir, "Plant.v2.Dev.App.v1.core"), "no guid");
             CoreDumpProjectArchive archive = new CoreDumpProjectArchive();
 
             Assert.Equal(new[] { Path.GetFileName(DumpFile) }, archive.GetArchiveItemIds(1));
-            Assert.Throws<ArgumentException>(() => archive.ExtractArchiveItem(Path.Combine(Dir, "Plant.project"), "../Plant.Dev.App.core", new MemoryStream(), null));
+            Assert.Equal("Dev.App", archive.GetArchiveItemDisplayName(Path.GetFileName(DumpFile)));
+            Assert.Throws<ArgumentException>(() => archive.ExtractArchiveItem(Path.Combine(Dir, "Plant.v2.project"), "../Plant.Dev.App.core", new MemoryStream(), null));
         }
 
         [Fact]

@@ -176,19 +176,26 @@ namespace PELTELOR.ElreVia.CoreDump.Commands
                 CoreDumpReader cdr = new CoreDumpReader(coreDumpFileName, ActiveAppObjectGuid);
                 // Only the header is needed to compare ids, so the body is not read. The reader is
                 // closed before the delete so the file is not held open.
-                cdr.LoadHeaderOnly();
-                bool dumpIsConsistent = cdr.DumpIsForCompileContext();
-                cdr.Close();
+                bool dumpIsConsistent;
+                try
+                {
+                    cdr.LoadHeaderOnly();
+                    dumpIsConsistent = cdr.DumpIsForCompileContext();
+                }
+                finally
+                {
+                    cdr.Close();
+                }
 
                 if (!dumpIsConsistent)
                 {
                     APEnvironment.MessageService.Warning(Strings.AppMoreRecentThanDump, "AppMoreRecentThanDump");
                     // A dump taken from an older build of the application is deleted after the
-                    // warning, yet the method still returns true because the upload itself worked.
+                    // warning, and the method returns false because no dump was kept.
                     AuthFile.Delete(coreDumpFileName);
                 }
 
-                return true;
+                return dumpIsConsistent;
             }
             else
             {
@@ -731,8 +738,8 @@ namespace PELTELOR.ElreVia.CoreDump.Commands
         private String ChooseDumpFileInteractive()
         {
             String corDumpFileName = CoreDumpCommandHelper.CreateCoreDumpFileName();
-            FileInfo fi = new FileInfo(corDumpFileName);
-            if (fi.Exists)
+            FileInfo fi = (corDumpFileName != null) ? new FileInfo(corDumpFileName) : null;
+            if (fi != null && fi.Exists)
             {
                 PromptResult dialogResult = APEnvironment.MessageService.Prompt(String.Format(Strings.OpenExistingCoreDump, fi.LastWriteTime), PromptChoice.YesNoCancel, PromptResult.Yes, "OpenExistingCoreDump");
                 if (dialogResult == PromptResult.No)
@@ -753,14 +760,16 @@ namespace PELTELOR.ElreVia.CoreDump.Commands
 
         private String ChooseCoreDumpFileDialog()
         {
-            System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog();
-            dialog.DefaultExt = ".core";
-            dialog.Filter = "Core-Dump files (*.core)|*.core";
-            if (dialog.ShowDialog(APEnvironment.FrameForm) == System.Windows.Forms.DialogResult.OK)
+            using (System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog())
             {
-                return dialog.FileName;
+                dialog.DefaultExt = ".core";
+                dialog.Filter = "Core-Dump files (*.core)|*.core";
+                if (dialog.ShowDialog(APEnvironment.FrameForm) == System.Windows.Forms.DialogResult.OK)
+                {
+                    return dialog.FileName;
+                }
+                return null;
             }
-            return null;
         }
     }
 
