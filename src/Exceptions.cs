@@ -15,16 +15,14 @@ namespace PELTELOR.ElreVia.CoreDump
     }
 
     /// <summary>
-    /// Occurs when a value could not be read from the online application; State tells why.
+    /// Occurs when a value could not be read from the online application; the message tells the
+    /// state the value was left in.
     /// </summary>
     internal sealed class LoadingRawDataException : ApplicationException
     {
         internal LoadingRawDataException(string message, VarRefState state)
-            : base(message)
+            : base(message + " (" + state + ")")
         {
-            State = state;
         }
-
-        internal VarRefState State { get; }
     }
 }
