@@ -86,6 +86,7 @@ namespace PELTELOR.ElreVia.CoreDump
 			// Iterates over a copy because Add/RemoveMonitoringExpression can change the list
 			// while a tick is running.
 			foreach (IMonitoringExpression monexp in _monExpressions.ToArray())
+			{
 				try
 				{
 					if (monexp.State != VarRefState.FlowControlSuppressed
@@ -112,6 +113,7 @@ namespace PELTELOR.ElreVia.CoreDump
 					// later expressions or ticks.
 					string message = ex.Message;
 				}
+			}
 		}
 
 		/// <summary>
